@@ -23,6 +23,18 @@ namespace Launcher.Tests
             }
         }
 
+        // Clicks with the named Windows tool exiting with an error, as it does without rights or without the power plan.
+        private static string ClickWithFailingTool(string tool, string buttonText)
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            File.WriteAllText(Path.Combine(dir, tool), "#!/bin/sh\nexit 1\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(dir, tool)).WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", dir + ":" + path);
+            try { return Click(buttonText); }
+            finally { Environment.SetEnvironmentVariable("PATH", path); }
+        }
+
         [Fact]
         public void WindowOpensWithItsButtonsAndReportsAdmin()
         {
@@ -60,6 +72,10 @@ namespace Launcher.Tests
             Assert.Contains("[OK]   游戏模式: 已开启", log);
             Assert.Contains("[OK]   游戏录制(Game DVR): 已关闭", log);
             Assert.EndsWith("[OK] ===== 游戏优化完成 =====\r\n", log);
+
+            log = ClickWithFailingTool("powercfg", "一键游戏优化");
+            Assert.Contains("[FAIL]   电源计划: 切换失败 - 退出码 1", log);
+            Assert.DoesNotContain("已切换为高性能", log);
         }
 
         [Fact]
@@ -88,9 +104,13 @@ namespace Launcher.Tests
         }
 
         [Fact]
-        public void FlushDnsReportsSuccess()
+        public void FlushDnsReportsSuccessAndFailure()
         {
             Assert.Contains("[OK] DNS缓存已刷新", Click("刷新DNS缓存"));
+
+            string log = ClickWithFailingTool("ipconfig", "刷新DNS缓存");
+            Assert.Contains("[FAIL] DNS刷新失败: 退出码 1", log);
+            Assert.DoesNotContain("DNS缓存已刷新", log);
         }
     }
 }

@@ -146,7 +146,9 @@ namespace GarmeNix.Modules.SysOptimize
                     WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden,
                     CreateNoWindow = true
                 };
-                System.Diagnostics.Process.Start(psi).WaitForExit();
+                var proc = System.Diagnostics.Process.Start(psi);
+                proc.WaitForExit();
+                if (proc.ExitCode != 0) throw new Exception($"退出码 {proc.ExitCode}");
                 AppendLog("DNS缓存已刷新", "OK");
                 lblStatus.Text = "DNS刷新完成";
             }
