@@ -162,8 +162,7 @@ namespace GarmeNix.Modules.SysOptimize
 
         private void AppendLog(string msg, string level)
         {
-            string text = $"[{DateTime.Now:HH:mm:ss}] [{level}] {msg}\r\n";
-            txtLog.AppendText(text);
+            txtLog.AppendText($"[{DateTime.Now:HH:mm:ss}] [{level}] {msg}\r\n");
             txtLog.ScrollToCaret();
             Application.DoEvents();
         }
