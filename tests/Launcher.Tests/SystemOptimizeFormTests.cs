@@ -29,8 +29,14 @@ namespace Launcher.Tests
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
             File.WriteAllText(Path.Combine(dir, tool), "#!/bin/sh\nexit 1\n");
             System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(dir, tool)).WaitForExit();
+            return ClickWithPath(dir + ":" + Environment.GetEnvironmentVariable("PATH"), buttonText);
+        }
+
+        // Clicks with PATH set to this value, then puts PATH back.
+        private static string ClickWithPath(string newPath, string buttonText)
+        {
             string path = Environment.GetEnvironmentVariable("PATH");
-            Environment.SetEnvironmentVariable("PATH", dir + ":" + path);
+            Environment.SetEnvironmentVariable("PATH", newPath);
             try { return Click(buttonText); }
             finally { Environment.SetEnvironmentVariable("PATH", path); }
         }
@@ -62,11 +68,7 @@ namespace Launcher.Tests
         [Fact]
         public void GameBoostStepThatFailsIsLoggedAndTheOthersStillRun()
         {
-            string path = Environment.GetEnvironmentVariable("PATH");
-            Environment.SetEnvironmentVariable("PATH", "/nonexistent");
-            string log;
-            try { log = Click("一键游戏优化"); }
-            finally { Environment.SetEnvironmentVariable("PATH", path); }
+            string log = ClickWithPath("/nonexistent", "一键游戏优化");
 
             Assert.Contains("[FAIL]   电源计划: 切换失败", log);
             Assert.Contains("[OK]   游戏模式: 已开启", log);
